@@ -10,7 +10,6 @@ using Hostpanel.Sdk.Plugins.Endpoints;
 using Hostpanel.Sdk.Plugins.Enums;
 using Hostpanel.Sdk.Plugins.Lifecycle;
 using Hostpanel.Sdk.Plugins.Payment;
-using Hostpanel.Sdk.Plugins.StoredCredentials;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 
@@ -368,7 +367,7 @@ public sealed class SquarePaymentGateway
         for (int page = 0; page < MaxDisputePages; page++)
         {
             SquareDisputePage disputes = await client.ListDisputesAsync(
-                settlement.MerchantId, locationId, cursor, ct);
+                locationId, cursor, ct);
             // A dispute counts when it took back any payment of the settlement, not only the
             // first.
             if (disputes.Disputes.Any(d => paymentIds.Any(d.TookBack)))

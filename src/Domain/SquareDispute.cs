@@ -14,5 +14,5 @@ internal sealed record SquareDispute(string PaymentId, string State)
     // take the charge back, so a paid order must be pulled back to unpaid.
     public bool TookBack(string paymentId) =>
         string.Equals(this.PaymentId, paymentId, System.StringComparison.Ordinal)
-        && this.Kind is SquareDisputeState.Opened or SquareDisputeState.Waiting;
+        && this.Kind is SquareDisputeState.Lost or SquareDisputeState.Accepted;
 }

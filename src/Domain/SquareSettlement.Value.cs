@@ -11,6 +11,9 @@ internal sealed partial record SquareSettlement
     /// <summary>Whether this is one payment rather than several summed.</summary>
     public bool IsSinglePayment => !PaymentId.Contains(PaymentIdSeparator);
 
+    /// <summary>The ids of the payments this settlement comprises.</summary>
+    public IReadOnlyList<string> PaymentIds => SplitPaymentIds(PaymentId);
+
     /// <summary>
     /// The host's settling payment id, carried through unchanged.
     /// </summary>

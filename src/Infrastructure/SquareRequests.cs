@@ -62,7 +62,7 @@ internal static class SquareRequests
             IdempotencyKey: idempotencyKey,
             Order: order,
             CheckoutOptions: options,
-            Note: SquareText.Limit(instruction.OrderNumber, NoteMaxLength),
+            PaymentNote: SquareText.Limit(instruction.OrderNumber, NoteMaxLength),
             PrePopulatedData: buyerEmail is null ? null : new SquarePrePopulatedDataWire(buyerEmail));
 
         // Serialized with default options, so member names come from the wire records' attributes.

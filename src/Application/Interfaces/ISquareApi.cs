@@ -10,7 +10,7 @@ namespace Renrelia.Hostpanel.Plugins.Square.Application.Interfaces;
 /// The payment instruction is the provider neutral request: its order number becomes the order
 /// <c>reference_id</c> and its return URL the post-pay destination.
 /// </remarks>
-public interface ISquareApi
+internal interface ISquareApi
 {
     /// <summary>
     /// Creates the hosted pay link for an order, returning the URL the customer is sent to.

@@ -15,7 +15,7 @@ namespace Renrelia.Hostpanel.Plugins.Square.Application.Interfaces;
 /// Pure: reading a body needs no clock and no network, so the infrastructure reader is testable on a string.
 /// </para>
 /// </remarks>
-public interface ISquareWebhookReader
+internal interface ISquareWebhookReader
 {
     /// <summary>
     /// Reads a webhook event envelope, or returns null when the body carries no readable envelope.
