@@ -32,15 +32,7 @@ internal sealed class SquareTestHost : IPluginHostPaymentApi
 
     public SquareTestHost(params (string Key, string? Value)[] settings)
     {
-        foreach ((string key, string? value) in settings)
-        {
-            _settings[$"square:{key}"] = value;
-        }
-        Gateway = new SquarePaymentGateway(
-            new ConfigurationBuilder().AddInMemoryCollection(_settings).Build(),
-            NullLogger<SquarePaymentGateway>.Instance,
-            new HttpClient(Square, disposeHandler: false),
-            TimeProvider.System);
+        Gateway = With(settings);
     }
 
     public SquareStandInHandler Square { get; } = new();
@@ -48,6 +40,21 @@ internal sealed class SquareTestHost : IPluginHostPaymentApi
     public SquarePaymentGateway Gateway { get; }
 
     public List<string> OrdersRead { get; } = [];
+
+    /// <summary>Another gateway over the same Square, with these settings changed.</summary>
+    public SquarePaymentGateway With(params (string Key, string? Value)[] settings)
+    {
+        var changed = new Dictionary<string, string?>(_settings);
+        foreach ((string key, string? value) in settings)
+        {
+            changed[$"square:{key}"] = value;
+        }
+        return new SquarePaymentGateway(
+            new ConfigurationBuilder().AddInMemoryCollection(changed).Build(),
+            NullLogger<SquarePaymentGateway>.Instance,
+            new HttpClient(Square, disposeHandler: false),
+            TimeProvider.System);
+    }
 
     public Task RequestOrderReadAsync(string orderId, CancellationToken ct)
     {
