@@ -9,9 +9,9 @@ public sealed class PluginHttp(TimeProvider time)
 {
     /// <summary>Sends the request; the body is left unread.</summary>
     /// <exception cref="PluginHttpException">Timeout when the time runs out, Transport when the connection fails.</exception>
-    public async Task<HttpResponseMessage> SendAsync(
+    public Task<HttpResponseMessage> SendAsync(
         HttpClient client, HttpRequestMessage request, TimeSpan timeout, CancellationToken ct) =>
-        await WithTimeoutAsync(
+        WithTimeoutAsync(
             token => client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token), timeout, ct);
 
     /// <summary>Refuses an answer whose final address left the requested scheme, host or port.</summary>
