@@ -105,13 +105,13 @@ public sealed class SquarePaymentGateway
         // unusable.
         if (string.IsNullOrEmpty(link.OrderId))
         {
-            throw new SquareApiException("create payment link", SquareFailureKind.MissingOrderId);
+            throw new SquareApiException(SquareOperations.CreatePaymentLink, SquareFailureKind.MissingOrderId);
         }
         // A missing address, or one that is not Square https for this mode, is refused before the
         // customer is sent there.
         if (link.Url is null || !SquareHosts.IsSquareHttpsUrl(link.Url, mode))
         {
-            throw new SquareApiException("create payment link", SquareFailureKind.ForeignAddress);
+            throw new SquareApiException(SquareOperations.CreatePaymentLink, SquareFailureKind.ForeignAddress);
         }
         return new PaymentSession(link.OrderId, link.Url);
     }

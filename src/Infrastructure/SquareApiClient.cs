@@ -7,10 +7,10 @@ using Renrelia.Hostpanel.Plugins.Square.Domain;
 using Renrelia.Hostpanel.Plugins.Square.Domain.Enums;
 using Renrelia.Hostpanel.Plugins.Square.Domain.Exceptions;
 using Renrelia.Hostpanel.Plugins.Square.Infrastructure.Dtos;
+using Hostpanel.Sdk.Plugins.Enums;
 using Hostpanel.Sdk.Plugins.Http;
 using Hostpanel.Sdk.Plugins.Payment;
 using Microsoft.Extensions.Logging;
-using SquareFailureFault = Hostpanel.Sdk.Plugins.Enums.PluginHttpFault;
 
 namespace Renrelia.Hostpanel.Plugins.Square.Infrastructure;
 
@@ -106,54 +106,52 @@ internal sealed class SquareApiClient : ISquareApi
     {
         string body = SquareRequests.CreatePaymentLink(
             instruction, currency, locationId, lines, buyerEmail, merchantSupportEmail, methods, idempotencyKey);
-        string json = await SendAsync(HttpMethod.Post, SquareEndpoints.PaymentLinks, "create payment link", body, ct)
+        string json = await SendAsync(HttpMethod.Post, SquareEndpoints.PaymentLinks, SquareOperations.CreatePaymentLink, body, ct)
             .ConfigureAwait(false);
         // Read unwraps the payment_link member. A success body without it fails as Unreadable.
-        SquarePaymentLinkWire dto = Read<SquarePaymentLinkWire>(json, PaymentLinkMember, "create payment link");
-        return dto.ToDomain();
+        return Read<SquarePaymentLinkWire>(json, PaymentLinkMember, SquareOperations.CreatePaymentLink).ToDomain();
     }
 
     /// <inheritdoc />
     public async Task<SquareLocation> GetLocationAsync(string locationId, CancellationToken ct)
     {
         string json = await SendAsync(
-            HttpMethod.Get, SquareEndpoints.Location(locationId), "get location", null, ct).ConfigureAwait(false);
-        SquareLocationWire dto = Read<SquareLocationWire>(json, LocationMember, "get location");
-        return dto.ToDomain();
+            HttpMethod.Get, SquareEndpoints.Location(locationId), SquareOperations.GetLocation, null, ct).ConfigureAwait(false);
+        return Read<SquareLocationWire>(json, LocationMember, SquareOperations.GetLocation).ToDomain();
     }
 
     /// <inheritdoc />
     public async Task<SquareOrder> CancelOrderAsync(string orderId, long version, string locationId, string idempotencyKey, CancellationToken ct)
     {
         string body = SquareRequests.CancelOrder(locationId, version, idempotencyKey);
-        string json = await SendAsync(HttpMethod.Put, SquareEndpoints.Order(orderId), "cancel order", body, ct)
+        string json = await SendAsync(HttpMethod.Put, SquareEndpoints.Order(orderId), SquareOperations.CancelOrder, body, ct)
             .ConfigureAwait(false);
 
         // The order returned is the state after the cancel update, not the state before it.
-        return Read<SquareOrderWire>(json, OrderMember, "cancel order").ToDomain();
+        return Read<SquareOrderWire>(json, OrderMember, SquareOperations.CancelOrder).ToDomain();
     }
 
     /// <inheritdoc />
     public async Task<SquareOrder> GetOrderAsync(string orderId, CancellationToken ct)
     {
         string json = await SendAsync(
-            HttpMethod.Get, SquareEndpoints.Order(orderId), "get order", null, ct).ConfigureAwait(false);
-        return Read<SquareOrderWire>(json, OrderMember, "get order").ToDomain();
+            HttpMethod.Get, SquareEndpoints.Order(orderId), SquareOperations.GetOrder, null, ct).ConfigureAwait(false);
+        return Read<SquareOrderWire>(json, OrderMember, SquareOperations.GetOrder).ToDomain();
     }
 
     /// <inheritdoc />
     public async Task<SquarePayment> GetPaymentAsync(string paymentId, CancellationToken ct)
     {
         string json = await SendAsync(
-            HttpMethod.Get, SquareEndpoints.Payment(paymentId), "get payment", null, ct).ConfigureAwait(false);
-        return Read<SquarePaymentWire>(json, PaymentMember, "get payment").ToDomain();
+            HttpMethod.Get, SquareEndpoints.Payment(paymentId), SquareOperations.GetPayment, null, ct).ConfigureAwait(false);
+        return Read<SquarePaymentWire>(json, PaymentMember, SquareOperations.GetPayment).ToDomain();
     }
 
     /// <inheritdoc />
     public async Task<SquareDisputePage> ListDisputesAsync(string locationId, string? cursor, CancellationToken ct)
     {
         string json = await SendAsync(
-            HttpMethod.Get, SquareEndpoints.DisputesOf(locationId, cursor), "list disputes", null, ct).ConfigureAwait(false);
+            HttpMethod.Get, SquareEndpoints.DisputesOf(locationId, cursor), SquareOperations.ListDisputes, null, ct).ConfigureAwait(false);
 
         try
         {
@@ -162,11 +160,11 @@ internal sealed class SquareApiClient : ISquareApi
             SquareDisputePageWire? page = JsonSerializer.Deserialize<SquareDisputePageWire>(json);
             // A literal JSON null deserializes to null and is reported as Unreadable, the same as
             // a parse error.
-            return page?.ToDomain() ?? throw Fail("list disputes", SquareFailureKind.Unreadable);
+            return page?.ToDomain() ?? throw Fail(SquareOperations.ListDisputes, SquareFailureKind.Unreadable);
         }
         catch (JsonException)
         {
-            throw Fail("list disputes", SquareFailureKind.Unreadable);
+            throw Fail(SquareOperations.ListDisputes, SquareFailureKind.Unreadable);
         }
     }
 
@@ -174,8 +172,8 @@ internal sealed class SquareApiClient : ISquareApi
     public async Task<SquareRefund> GetRefundAsync(string refundId, CancellationToken ct)
     {
         string json = await SendAsync(
-            HttpMethod.Get, SquareEndpoints.Refund(refundId), "get refund", null, ct).ConfigureAwait(false);
-        return Read<SquareRefundWire>(json, RefundMember, "get refund").ToDomain();
+            HttpMethod.Get, SquareEndpoints.Refund(refundId), SquareOperations.GetRefund, null, ct).ConfigureAwait(false);
+        return Read<SquareRefundWire>(json, RefundMember, SquareOperations.GetRefund).ToDomain();
     }
 
     /// <inheritdoc />
@@ -183,9 +181,9 @@ internal sealed class SquareApiClient : ISquareApi
         string paymentId, SquareCurrency currency, long amountMinor, string hostRefundId, string idempotencyKey, CancellationToken ct)
     {
         string body = SquareRequests.Refund(paymentId, currency, amountMinor, hostRefundId, idempotencyKey);
-        string json = await SendAsync(HttpMethod.Post, SquareEndpoints.Refunds, "create refund", body, ct)
+        string json = await SendAsync(HttpMethod.Post, SquareEndpoints.Refunds, SquareOperations.CreateRefund, body, ct)
             .ConfigureAwait(false);
-        return Read<SquareRefundWire>(json, RefundMember, "create refund").ToDomain();
+        return Read<SquareRefundWire>(json, RefundMember, SquareOperations.CreateRefund).ToDomain();
     }
 
     /// <summary>
@@ -331,19 +329,19 @@ internal sealed class SquareApiClient : ISquareApi
     private static SquareFailureKind KindOf(HttpStatusCode status) => status switch
     {
         HttpStatusCode.TooManyRequests => SquareFailureKind.RateLimited,
-        >= (HttpStatusCode)500 => SquareFailureKind.ServerError,
+        >= HttpStatusCode.InternalServerError => SquareFailureKind.ServerError,
         _ => SquareFailureKind.Refused,
     };
 
     /// <summary>
     /// Classifies an SDK transport fault into the coarse Square failure kinds.
     /// </summary>
-    private static SquareFailureKind KindOf(SquareFailureFault fault) => fault switch
+    private static SquareFailureKind KindOf(PluginHttpFault fault) => fault switch
     {
-        SquareFailureFault.TooLarge => SquareFailureKind.TooLarge,
-        SquareFailureFault.ForeignAddress => SquareFailureKind.ForeignAddress,
-        SquareFailureFault.Transport => SquareFailureKind.Transport,
-        SquareFailureFault.Timeout => SquareFailureKind.Timeout,
+        PluginHttpFault.TooLarge => SquareFailureKind.TooLarge,
+        PluginHttpFault.ForeignAddress => SquareFailureKind.ForeignAddress,
+        PluginHttpFault.Transport => SquareFailureKind.Transport,
+        PluginHttpFault.Timeout => SquareFailureKind.Timeout,
         _ => throw new ArgumentOutOfRangeException(nameof(fault), fault, "Unknown HTTP fault."),
     };
 }
