@@ -128,7 +128,7 @@ public sealed class SquarePaymentGateway
         {
             order = await client.GetOrderAsync(gatewayOrderId, ct);
         }
-        catch (SquareApiException not) when (not.IsNotFound)
+        catch (SquareApiException notFound) when (notFound.IsNotFound)
         {
             // This throws when the other mode holds the order, so a mode mismatch is not reported
             // as pending.
@@ -137,7 +137,7 @@ public sealed class SquarePaymentGateway
             // let it keep waiting.
             _logger.LogWarning("Square does not know the order in {Mode} mode, so the payment stays pending", mode);
             // The not-found code is kept as the status detail.
-            return new GatewayPaymentStatus(GatewayPaymentState.Pending, null, not.Code);
+            return new GatewayPaymentStatus(GatewayPaymentState.Pending, null, notFound.Code);
         }
 
         SquareSettlement? settlement = await ReadSettlementAsync(client, order, gatewayOrderId, ct);
@@ -194,7 +194,7 @@ public sealed class SquarePaymentGateway
         {
             order = await client.GetOrderAsync(gatewayOrderId, ct);
         }
-        catch (SquareApiException not) when (not.IsNotFound)
+        catch (SquareApiException notFound) when (notFound.IsNotFound)
         {
             await ThrowWhenInTheOtherModeAsync(mode, gatewayOrderId, ct);
             // Neither mode knows the order, so there is nothing left to cancel.
@@ -501,12 +501,12 @@ public sealed class SquarePaymentGateway
     /// A mode setting that FromSetting cannot map throws.
     /// </summary>
     private SquareMode ConfiguredMode() =>
-        SquareModes.FromSetting(GetConfig("mode"))
-        ?? throw new SquareRefusalException(SquareRefusalKind.ModeSettingInvalid, "mode");
+        SquareModes.FromSetting(GetConfig(SquareConfigKeys.Mode))
+        ?? throw new SquareRefusalException(SquareRefusalKind.ModeSettingInvalid, SquareConfigKeys.Mode);
 
     private string? ConfiguredSupportEmail()
     {
-        string? value = GetConfig("merchant_support_email");
+        string? value = GetConfig(SquareConfigKeys.MerchantSupportEmail);
         // A blank setting means no support email. A non-blank one that does not normalize throws,
         // unlike the payer email.
         if (string.IsNullOrWhiteSpace(value))
@@ -515,16 +515,16 @@ public sealed class SquarePaymentGateway
         }
         return SquareBuyerEmails.Normalize(value)
             ?? throw new SquareRefusalException(
-                SquareRefusalKind.EmailSettingInvalid, "merchant_support_email");
+                SquareRefusalKind.EmailSettingInvalid, SquareConfigKeys.MerchantSupportEmail);
     }
 
     private SquareAcceptedMethods ConfiguredAcceptedMethods()
     {
         return new SquareAcceptedMethods(
-            ConfiguredFlag("accept_apple_pay"),
-            ConfiguredFlag("accept_google_pay"),
-            ConfiguredFlag("accept_cash_app_pay"),
-            ConfiguredFlag("accept_afterpay_clearpay"));
+            ConfiguredFlag(SquareConfigKeys.AcceptApplePay),
+            ConfiguredFlag(SquareConfigKeys.AcceptGooglePay),
+            ConfiguredFlag(SquareConfigKeys.AcceptCashAppPay),
+            ConfiguredFlag(SquareConfigKeys.AcceptAfterpayClearpay));
     }
 
     /// <summary>
@@ -541,7 +541,7 @@ public sealed class SquarePaymentGateway
     /// </remarks>
     private SquareCurrency ConfiguredCurrency()
     {
-        string? setting = GetConfig("currency");
+        string? setting = GetConfig(SquareConfigKeys.Currency);
         // The setting is trimmed before lookup. An unknown currency throws with the text it was
         // given.
         string alpha = string.IsNullOrWhiteSpace(setting) ? DefaultCurrency : setting.Trim();
