@@ -13,6 +13,6 @@ internal sealed record SquareDispute(string PaymentId, string State)
     // True only when this dispute is against the named payment AND is in one of the states that
     // take the charge back, so a paid order must be pulled back to unpaid.
     public bool TookBack(string paymentId) =>
-        string.Equals(this.PaymentId, paymentId, System.StringComparison.Ordinal)
-        && this.Kind is SquareDisputeState.Lost or SquareDisputeState.Accepted;
+        string.Equals(PaymentId, paymentId, StringComparison.Ordinal)
+        && Kind is SquareDisputeState.Lost or SquareDisputeState.Accepted;
 }

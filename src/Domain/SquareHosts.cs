@@ -20,9 +20,9 @@ internal static class SquareHosts
 
         // Null, relative and non-HTTPS URLs fail. Link hosts match only exactly, so in production
         // a URL on sandbox.square.link is rejected.
-        return System.Uri.TryCreate(url, System.UriKind.Absolute, out var uri)
-            && uri.Scheme == System.Uri.UriSchemeHttps
-            && (links.Any(host => uri.Host.Equals(host, System.StringComparison.OrdinalIgnoreCase))
+        return Uri.TryCreate(url, UriKind.Absolute, out var uri)
+            && uri.Scheme == Uri.UriSchemeHttps
+            && (links.Any(host => uri.Host.Equals(host, StringComparison.OrdinalIgnoreCase))
                 || domains.Any(domain => IsOnDomain(uri.Host, domain)));
     }
 
@@ -31,6 +31,6 @@ internal static class SquareHosts
     /// subdomain of "squareup.com".
     /// </summary>
     private static bool IsOnDomain(string host, string domain) =>
-        host.Equals(domain, System.StringComparison.OrdinalIgnoreCase)
-        || host.EndsWith($".{domain}", System.StringComparison.OrdinalIgnoreCase);
+        host.Equals(domain, StringComparison.OrdinalIgnoreCase)
+        || host.EndsWith($".{domain}", StringComparison.OrdinalIgnoreCase);
 }

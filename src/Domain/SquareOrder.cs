@@ -60,11 +60,9 @@ internal sealed record SquareOrder(
     // The version the cancellation must be accepted against. Present only on an open or draft order without tenders.
     public long? CancellableVersion()
     {
-        var kind = Kind;
-
         // A missing Version also comes back as null, the same as an order that cannot be
         // cancelled.
-        return kind is SquareOrderState.Open or SquareOrderState.Draft && TenderPaymentIds.Count == 0
+        return Kind is SquareOrderState.Open or SquareOrderState.Draft && TenderPaymentIds.Count == 0
             ? Version
             : null;
     }

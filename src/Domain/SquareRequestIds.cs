@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -38,7 +39,7 @@ internal static class SquareRequestIds
         Digest(string.Join(
             FieldSeparator,
             orderNumber,
-            amountMinor.ToString(global::System.Globalization.CultureInfo.InvariantCulture),
+            amountMinor.ToString(CultureInfo.InvariantCulture),
             currencyAlpha,
             locationId,
             returnUrl,
@@ -64,7 +65,7 @@ internal static class SquareRequestIds
             FieldSeparator,
             CancelWord,
             orderId,
-            version.ToString(global::System.Globalization.CultureInfo.InvariantCulture)));
+            version.ToString(CultureInfo.InvariantCulture)));
     }
 
     /// <summary>Hashes a refund's identity: nothing but the host's refund reference.</summary>

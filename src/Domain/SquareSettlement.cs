@@ -82,8 +82,8 @@ internal sealed partial record SquareSettlement(
             amounts += part.AmountMinor;
             // Once a part lacks a refunded total, or the sum would overflow, the total stays null
             // for good. For example, refunds 0 and 100 give 100, but 0 and null give null.
-            refunded = refunded is { } total && part.RefundedMinor is { } part2 && part2 <= long.MaxValue - total
-                ? total + part2
+            refunded = refunded is { } total && part.RefundedMinor is { } partRefunded && partRefunded <= long.MaxValue - total
+                ? total + partRefunded
                 : null;
         }
 

@@ -32,15 +32,15 @@ internal sealed class SquareRefusalException : InvalidOperationException
         kind switch
         {
             SquareRefusalKind.SettingMissing =>
-                (("Square: '" + subject) + "' setting is required."),
+                $"Square: '{subject}' setting is required.",
             SquareRefusalKind.ModeSettingInvalid =>
                 $"Square: the '{subject}' setting must be {SquareModes.ExpectedValues()}.",
             SquareRefusalKind.AccessTokenInvalid =>
-                (("Square: the '" + subject) + "' setting is not a valid access token."),
+                $"Square: the '{subject}' setting is not a valid access token.",
             SquareRefusalKind.UnsupportedCurrency =>
-                (("Square: '" + subject) + "' is not a currency this plugin charges in."),
+                $"Square: '{subject}' is not a currency this plugin charges in.",
             SquareRefusalKind.ModeMismatch =>
-                ($"Square: the order exists in {subject} mode, but the plugin is set to {detail} mode. ") +
+                $"Square: the order exists in {subject} mode, but the plugin is set to {detail} mode. " +
                 "Set the 'mode' setting to match the order.",
             SquareRefusalKind.OrderNotPaid =>
                 "Square: the order is not proven paid, so it cannot be refunded.",
@@ -51,13 +51,13 @@ internal sealed class SquareRefusalException : InvalidOperationException
             SquareRefusalKind.RefundNotAccepted =>
                 $"Square: the refund of payment {subject} was not made, Square reports it as {detail}.",
             SquareRefusalKind.RefundWithoutId =>
-                (("Square: the refund of payment " + subject) + " came back without a refund id, so it cannot be confirmed."),
+                $"Square: the refund of payment {subject} came back without a refund id, so it cannot be confirmed.",
             SquareRefusalKind.CancelNotAccepted =>
                 "Square: Square did not cancel the order.",
             SquareRefusalKind.EmailSettingInvalid =>
-                (("Square: the '" + subject) + "' setting is not an e-mail address."),
+                $"Square: the '{subject}' setting is not an e-mail address.",
             SquareRefusalKind.FlagSettingInvalid =>
-                (("Square: the '" + subject) + "' setting must be true or false."),
+                $"Square: the '{subject}' setting must be true or false.",
             SquareRefusalKind.RefundNeedsOnePayment =>
                 "Square: the order was paid with several payments, so it cannot be refunded here. Refund each payment in the Square dashboard.",
             _ => throw new ArgumentOutOfRangeException(nameof(kind), kind, "Not a refusal kind."),
